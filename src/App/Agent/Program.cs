@@ -320,7 +320,7 @@ namespace App.Agent
         {
             try
             {
-                using (StreamWriter fileWriter = new StreamWriter(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\" + strActionType + "_Error"))
+                using (StreamWriter fileWriter = new StreamWriter(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), strActionType + "_Error")))
                 {
                     fileWriter.WriteLine(strErr);
                     fileWriter.Flush();

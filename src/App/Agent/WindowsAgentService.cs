@@ -2,15 +2,15 @@ using System;
 using System.Linq;
 using System.ServiceProcess;
 using System.ComponentModel;
-using CalnoRix.ZalriVio.WCF;
-using CalnoRix.ZalriVio.Hypervisors;
-using CalnoRix.ZalriVio.Communication;
+using SmartX.ZalriVio.WCF;
+using SmartX.ZalriVio.Hypervisors;
+using SmartX.ZalriVio.Communication;
 using System.Diagnostics;
 using System.IO;
-using CalnoRix.Core.CalnoRix.API;
-using CalnoRix.ZalriVio.PShell;
-using CalnoRix.General;
-using CalnoRix.ZalriVio.Common;
+using SmartX.Core.SmartX.API;
+using SmartX.ZalriVio.PShell;
+using SmartX.General;
+using SmartX.ZalriVio.Common;
 
 namespace App.Agent
 {
