@@ -1,5 +1,8 @@
+using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Configuration.Install;
+using System.Reflection;
 using SmartX.General;
 
 namespace SmartX.ZalriVio.Agent
@@ -26,10 +29,17 @@ namespace SmartX.ZalriVio.Agent
         /// </summary>
         public void ManageOperations()
         {
-            using (AssemblyInstaller installer = new AssemblyInstaller(typeof(sxAgentSetupManager).Assembly, null))
+            Assembly assembly = typeof(sxAgentSetupManager).Assembly;
+            using (AssemblyInstaller installer = new AssemblyInstaller(assembly, null))
             {
                 IDictionary state = new Hashtable();
                 installer.UseNewContext = true;
+                // Mono's AssemblyInstaller does not look for the installers itself.
+                foreach (Type type in assembly.GetExportedTypes())
+                {
+                    if (RunInstallerAttribute.Yes.Equals(Attribute.GetCustomAttribute(type, typeof(RunInstallerAttribute))))
+                        installer.Installers.Add((Installer)Activator.CreateInstance(type));
+                }
                 if (m_Args["uninstall"] != null)
                 {
                     installer.Uninstall(state);
