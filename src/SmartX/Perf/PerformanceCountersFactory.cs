@@ -34,7 +34,7 @@ namespace SmartX.Perf.Reporting
             PerformanceCounterCategory.Delete(GetCategoryName<T>());
         }
 
-        public static string GetCategoryName<T>()
+        private static string GetCategoryName<T>()
         {
             return ((PerformanceCategoryAttribute)Attribute.GetCustomAttribute(typeof(T), typeof(PerformanceCategoryAttribute))).CategoryName;
         }
