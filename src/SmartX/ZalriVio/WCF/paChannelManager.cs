@@ -29,40 +29,36 @@ namespace SmartX.ZalriVio.WCF
             Server = null;
         }
     }
-}
 
-namespace SmartX.ZalriVio.Communication
-{
-    public class SecuredClientDirectory
+    /// <summary>
+    /// A part of the agent that works through the channel manager handed to it.
+    /// </summary>
+    public abstract class paChannelDirectory
     {
-        public static readonly SecuredClientDirectory Instance = new SecuredClientDirectory();
-
-        public WCF.paChannelManager ChannelManager { get; private set; }
+        public paChannelManager ChannelManager { get; private set; }
 
         /// <summary>
         /// Keeps the channel manager; null detaches it.
         /// </summary>
-        public void ApplyDirectory(WCF.paChannelManager channelManager)
+        public void ApplyDirectory(paChannelManager channelManager)
         {
             ChannelManager = channelManager;
         }
     }
 }
 
+namespace SmartX.ZalriVio.Communication
+{
+    public class SecuredClientDirectory : WCF.paChannelDirectory
+    {
+        public static readonly SecuredClientDirectory Instance = new SecuredClientDirectory();
+    }
+}
+
 namespace SmartX.ZalriVio.Hypervisors
 {
-    public class HypervisorFactory
+    public class HypervisorFactory : WCF.paChannelDirectory
     {
         public static readonly HypervisorFactory Instance = new HypervisorFactory();
-
-        public WCF.paChannelManager ChannelManager { get; private set; }
-
-        /// <summary>
-        /// Keeps the channel manager; null detaches it.
-        /// </summary>
-        public void ApplyDirectory(WCF.paChannelManager channelManager)
-        {
-            ChannelManager = channelManager;
-        }
     }
 }
