@@ -8,8 +8,6 @@ namespace SmartX.ZalriVio.Instructions
 {
     public class AgentInstruction
     {
-        public string Id { get; set; }
-
         /// <summary>
         /// Full name of the instruction's ActionHandler type, empty when it has none.
         /// </summary>
@@ -33,7 +31,7 @@ namespace SmartX.ZalriVio.Instructions
                 if (line.Trim().Length == 0 || line.StartsWith("#"))
                     continue;
                 string[] fields = line.Split('\t');
-                factory.m_Instructions[fields[0].Trim()] = new AgentInstruction { Id = fields[0].Trim(), HandlerType = fields.Length > 1 ? fields[1].Trim() : "" };
+                factory.m_Instructions[fields[0].Trim()] = new AgentInstruction { HandlerType = fields.Length > 1 ? fields[1].Trim() : "" };
             }
             return factory;
         }
