@@ -76,6 +76,7 @@ static class AgentTests
 
     static void StartServer()
     {
+        StopServer();
         lock (ServerLines)
             ServerLines.Clear();
         Server = Start("mono", "ZalriVioServer.exe");
@@ -130,18 +131,25 @@ static class AgentTests
             button("button1").PerformClick();
             WaitFor(() => ServerSaw("events " + Environment.MachineName + " System") && ServerSaw("entry for the tester"), "the System events at the server");
 
-            button("btnStop").PerformClick();
-            Check(form.oAgent == null && text.Text.Contains("Link closed"), "Stop to close the link");
             button("btnStart").PerformClick();
             WaitFor(() => ServerLines.Count(line => line.StartsWith("announce")) == 2, "Start to announce the agent again");
+            Check(text.Text.Contains("Link closed"), "Start to close the open agent first");
 
             button("btnClear").PerformClick();
             Check(text.Text == "", "Clear to empty the text box");
+
+            button("btnStop").PerformClick();
+            Check(form.oAgent == null && text.Text.Contains("Link closed"), "Stop to close the link");
+            button("button1").PerformClick();
+            button("btnStart").PerformClick();
+            WaitFor(() => ServerLines.Count(line => line.StartsWith("announce")) == 3, "Start after Stop to announce the agent");
 
             StopServer();
             button("btnStop").PerformClick();
             button("btnStart").PerformClick();
             Check(text.Text.Contains("An error occured while starting zalrivio agent.\r\n") && text.Text.Contains("Exception"), "the start error with its reason: " + text.Text);
+            button("button1").PerformClick();
+            Check(text.Text.Contains("An error occured while reporting events.\r\n"), "the report error with no server: " + text.Text);
             form.Close();
         }
     }
@@ -186,6 +194,7 @@ static class AgentTests
         Check(new sxAgentSetupManager(new sxCommandLineArgs(new[] { "/install" })).IsSetupArgs, "/install to be setup");
         Check(new sxAgentSetupManager(new sxCommandLineArgs(new[] { "-Uninstall" })).IsSetupArgs, "-Uninstall to be setup");
         Check(!new sxAgentSetupManager(new sxCommandLineArgs(new[] { "/service" })).IsSetupArgs, "/service not to be setup");
+        Check(new velveRia.AgentInstaller().Installers.OfType<System.ServiceProcess.ServiceProcessInstaller>().Single().Account == System.ServiceProcess.ServiceAccount.LocalService, "the process installer with LocalService");
     }
     #endregion
 

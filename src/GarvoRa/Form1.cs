@@ -43,7 +43,7 @@ namespace GarvoRa
         #region Methods
         /// <summary>
         /// The client directory and hypervisor factory receive the channel manager before Open is
-        /// called. OnClosing detaches them again before Close.
+        /// called. Stop and OnClosing detach them again before Close.
         /// </summary>
         public bool StartAgent(int Port)
         {
@@ -78,6 +78,7 @@ namespace GarvoRa
         {
             try
             {
+                btnStop_Click(sender, e);
                 bool bTest = StartAgent(40705);
             }
             catch (Exception ex)
@@ -121,6 +122,9 @@ namespace GarvoRa
             {
                 if (commAgent != null)
                 {
+                    SmartX.ZalriVio.Communication.SecuredClientDirectory.Instance.ApplyDirectory(null);
+                    SmartX.ZalriVio.Hypervisors.HypervisorFactory.Instance.ApplyDirectory(null);
+
                     commAgent.Close();
                     commAgent = null;
                 }
@@ -152,7 +156,15 @@ namespace GarvoRa
         private void button1_Click(object sender, EventArgs e)
         {
             log.Error("Logging Test");
-            commAgent.ReportEvents("System", null,400);
+            try
+            {
+                if (commAgent != null)
+                    commAgent.ReportEvents("System", null,400);
+            }
+            catch (Exception ex)
+            {
+                DebugMessage("An error occured while reporting events.\r\n" + SmartX.General.sxEventLog.GetExceptionDescription(ex, true));
+            }
         }
         #endregion
         /// <summary>

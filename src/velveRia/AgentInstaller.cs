@@ -58,6 +58,7 @@ namespace velveRia
             // AgentInstaller
             // 
             this.Installers.AddRange(new System.Configuration.Install.Installer[] {
+            this.serviceProcessInstaller1,
             this.serviceInstaller1});
         }
 
