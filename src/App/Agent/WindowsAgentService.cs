@@ -16,13 +16,13 @@ namespace App.Agent
 {
 	internal class WindowsAgentService : ServiceBase
 	{
-		private int agentSetting;
+		private int port;
 
 		private paServerCommAgent serverAgent;
 
 		private paEventLog eventLog;
 
-		private bool agentFlag;
+		private bool isService;
 
 		private IContainer components;
 
@@ -34,20 +34,20 @@ namespace App.Agent
 		}
 
 		/// <summary>
-		/// The flag defaults to true here.
+		/// isService defaults to true here.
 		/// </summary>
-		public WindowsAgentService(int setting)
+		public WindowsAgentService(int port)
 			: this()
 		{
-			agentSetting = setting;
-			agentFlag = true;
+			this.port = port;
+			isService = true;
 		}
 
-		public WindowsAgentService(int setting, bool flag)
+		public WindowsAgentService(int port, bool isService)
 			: this()
 		{
-			agentSetting = setting;
-			agentFlag = flag;
+			this.port = port;
+			this.isService = isService;
 		}
 
 		protected override void OnShutdown()
@@ -71,7 +71,7 @@ namespace App.Agent
 		{
 			try
 			{
-				serverAgent = new paServerCommAgent(agentSetting, agentFlag);
+				serverAgent = new paServerCommAgent(port, isService);
 				serverAgent.EmergencyShutdown += OnEmergencyShutdown;
 				HypervisorFactory.Instance.ApplyDirectory(serverAgent.ChannelManager);
 				SecuredClientDirectory.Instance.ApplyDirectory(serverAgent.ChannelManager);
@@ -90,7 +90,7 @@ namespace App.Agent
 			{
 				string tempPath = Environment.GetEnvironmentVariable("TEMP");
 				string filePrefix = "GarvoRa_EmergencyShutdown";
-				var files = new DirectoryInfo(tempPath).GetFiles(string.Format("{0}*", (object)filePrefix));
+				var files = new DirectoryInfo(tempPath).GetFiles(string.Format("{0}*", filePrefix));
 				var sortedFiles = files.OrderBy(file => file.CreationTime).ToList();
 				var count = sortedFiles.Count();
 
@@ -106,12 +106,9 @@ namespace App.Agent
 					}
 				}
 
-				var drives = DriveInfo.GetDrives();
-
 				DriveInfo drive = new DriveInfo(System.IO.Path.GetPathRoot(tempPath));
-				// Decimal(1, 0, 0, false, 1) is 0.1, so a dump is written only when more than 10%
-				// of the TEMP drive is free.
-				if ((decimal)drive.AvailableFreeSpace / (decimal)drive.TotalSize > new Decimal(1, 0, 0, false, 1))
+				// A dump is written only when more than 10% of the TEMP drive is free.
+				if ((decimal)drive.AvailableFreeSpace / (decimal)drive.TotalSize > 0.1m)
 				{
 					DumpHelper.WriteFullDumpForThisProcess(tempPath + "\\" + filePrefix + DateTime.Now.ToString("dd_MM_yy_HH_mm_ss") + ".dmp");
 				}
