@@ -79,7 +79,7 @@ namespace App.Agent
                         case "i":
                             SmartX.Perf.Reporting.PerformanceCountersFactory.Install<SmartX.ZalriVio.WCF.IAgentNetworkUtilizationPerformance>();
                             
-                            DialogResult res = MessageBox.Show(
+                            MessageBox.Show(
                                                     "'Smart-X ZalriVio Agent Networking' was installed successfully", 
                                                     "ZalriVio Agent Performance",
                                                     MessageBoxButtons.OK, 
@@ -88,7 +88,7 @@ namespace App.Agent
                             break;
                         case "u":
                             SmartX.Perf.Reporting.PerformanceCountersFactory.UnInstall<SmartX.ZalriVio.WCF.IAgentNetworkUtilizationPerformance>();
-                            DialogResult resU = MessageBox.Show(
+                            MessageBox.Show(
                                                     "'Smart-X ZalriVio Agent Networking' was uninstalled successfully",
                                                     "ZalriVio Agent Performance",
                                                     MessageBoxButtons.OK,
@@ -102,7 +102,7 @@ namespace App.Agent
                 catch(Exception ex)
                 {
                 
-                    DialogResult res = MessageBox.Show(
+                    MessageBox.Show(
                                             "Failed to perform the dequested action. " + ex.Message,
                                             "ZalriVio Agent Performance",
                                             MessageBoxButtons.OK,
