@@ -128,7 +128,7 @@ static class AgentTests
             WaitFor(() => ServerSaw("announce " + Environment.MachineName + " isService=False"), "the agent to announce itself on load");
             Check(text.Text.Contains("Agent announced"), "the debug lines in the text box: " + text.Text);
 
-            button("button1").PerformClick();
+            button("btnReportEvents").PerformClick();
             WaitFor(() => ServerSaw("events " + Environment.MachineName + " System") && ServerSaw("entry for the tester"), "the System events at the server");
 
             button("btnStart").PerformClick();
@@ -140,7 +140,7 @@ static class AgentTests
 
             button("btnStop").PerformClick();
             Check(form.oAgent == null && text.Text.Contains("Link closed"), "Stop to close the link");
-            button("button1").PerformClick();
+            button("btnReportEvents").PerformClick();
             button("btnStart").PerformClick();
             WaitFor(() => ServerLines.Count(line => line.StartsWith("announce")) == 3, "Start after Stop to announce the agent");
 
@@ -148,7 +148,7 @@ static class AgentTests
             button("btnStop").PerformClick();
             button("btnStart").PerformClick();
             Check(text.Text.Contains("An error occured while starting zalrivio agent.\r\n") && text.Text.Contains("Exception"), "the start error with its reason: " + text.Text);
-            button("button1").PerformClick();
+            button("btnReportEvents").PerformClick();
             Check(text.Text.Contains("An error occured while reporting events.\r\n"), "the report error with no server: " + text.Text);
             form.Close();
         }

@@ -32,7 +32,7 @@ namespace GarvoRa
             this.btnStart = new System.Windows.Forms.Button();
             this.btnStop = new System.Windows.Forms.Button();
             this.panel1 = new System.Windows.Forms.Panel();
-            this.button1 = new System.Windows.Forms.Button();
+            this.btnReportEvents = new System.Windows.Forms.Button();
             this.btnClear = new System.Windows.Forms.Button();
             this.textBox1 = new System.Windows.Forms.TextBox();
             this.panel1.SuspendLayout();
@@ -60,7 +60,7 @@ namespace GarvoRa
             // 
             // panel1
             // 
-            this.panel1.Controls.Add(this.button1);
+            this.panel1.Controls.Add(this.btnReportEvents);
             this.panel1.Controls.Add(this.btnClear);
             this.panel1.Controls.Add(this.btnStart);
             this.panel1.Controls.Add(this.btnStop);
@@ -70,15 +70,15 @@ namespace GarvoRa
             this.panel1.Size = new System.Drawing.Size(496, 43);
             this.panel1.TabIndex = 2;
             // 
-            // button1
+            // btnReportEvents
             // 
-            this.button1.Location = new System.Drawing.Point(262, 12);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(103, 23);
-            this.button1.TabIndex = 3;
-            this.button1.Text = "Report Events";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnReportEvents.Location = new System.Drawing.Point(262, 12);
+            this.btnReportEvents.Name = "btnReportEvents";
+            this.btnReportEvents.Size = new System.Drawing.Size(103, 23);
+            this.btnReportEvents.TabIndex = 3;
+            this.btnReportEvents.Text = "Report Events";
+            this.btnReportEvents.UseVisualStyleBackColor = true;
+            this.btnReportEvents.Click += new System.EventHandler(this.btnReportEvents_Click);
             // 
             // btnClear
             // 
@@ -126,7 +126,7 @@ namespace GarvoRa
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.TextBox textBox1;
         private System.Windows.Forms.Button btnClear;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button btnReportEvents;
 
     }
 }

@@ -145,7 +145,7 @@ namespace GarvoRa
         {
             try
             {
-                StartAgent(40705);
+                bool bTest = StartAgent(40705);
             }
             catch (Exception ex)
             {
@@ -153,7 +153,7 @@ namespace GarvoRa
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnReportEvents_Click(object sender, EventArgs e)
         {
             log.Error("Logging Test");
             try
