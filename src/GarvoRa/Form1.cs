@@ -49,7 +49,7 @@ namespace GarvoRa
         {
             commAgent = new paServerCommAgent();
             commAgent.DebugInfo += new EventHandler<DebugEventArgs>(commAgent_DebugInfo);
-            commAgent.Init(40705);
+            commAgent.Init(Port);
             SmartX.ZalriVio.Communication.SecuredClientDirectory.Instance.ApplyDirectory(commAgent.ChannelManager);
             SmartX.ZalriVio.Hypervisors.HypervisorFactory.Instance.ApplyDirectory(commAgent.ChannelManager);
             commAgent.Open();
@@ -79,7 +79,7 @@ namespace GarvoRa
             try
             {
                 btnStop_Click(sender, e);
-                bool bTest = StartAgent(40705);
+                StartAgent(40705);
             }
             catch (Exception ex)
             {
@@ -145,7 +145,7 @@ namespace GarvoRa
         {
             try
             {
-                bool bTest = StartAgent(40705);
+                StartAgent(40705);
             }
             catch (Exception ex)
             {
